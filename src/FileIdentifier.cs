@@ -142,9 +142,8 @@ namespace ZenraTra.Config
                 if (string.IsNullOrEmpty(sText) || sText[0] != '.')
                     return null;
 
-                // The mode argument plays no part in the lookup; only the extension text is
-                // matched.
-                if (TryGetValue(sText.ToLower(), out ext))
+                // The extension must also be in the asked mode.
+                if (TryGetValue(sText.ToLower(), out ext) && ((ext.Mode & md) != 0))
                     return ext;
                 return null;
             }

@@ -59,6 +59,7 @@ namespace ZenraTra.Config
         public SerializedDocument(string sDocumentFileName)
             : base(sDocumentFileName)
         {         
+            DocumentTypeName = IdentityAssembly.GetName().Name;
         }
 
         public virtual string GetDocumentTypeInternalName() { return IdentityAssembly.GetName().Name; }
@@ -86,10 +87,8 @@ namespace ZenraTra.Config
                 if(ThrowApplicationMismatch)
                     throw new ApplicationException("SerializedDocument: loaded document is not from this application ");
  
-                // The format arguments are in reverse order: the first argument is this
-                // application and the second is the document's application.
                 Trace.WriteLine(string.Format("SerializedDocument: document from application {0} loaded into application {1}",
-                    sHomeApp, ApplicationName));
+                    ApplicationName, sHomeApp));
             }
             //
             //

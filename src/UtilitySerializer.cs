@@ -30,7 +30,7 @@ namespace ZenraTra.Config
         /// <summary>
         /// The count is clamped at zero because every finally block calls leave, even when the
         /// matching enter was never reached. One example is an exception thrown before
-        /// enterSerialization in Save.
+        /// enterSerialization in Load.
         /// </summary>
         internal static void leaveSerialization() { if ((--cSerializationDepth) < 0) cSerializationDepth = 0; }
 
@@ -180,10 +180,8 @@ namespace ZenraTra.Config
         }
         public static System.Drawing.Image GetImageByName(Assembly asm, string sFolder, string imgName, bool bDisposeStream = true)
         {
-            // The resource name is always prefixed with the entry assembly's name, even when asm
-            // is a different assembly. For another assembly the lookup only finds something if its
-            // resource prefix happens to match.
-            string sResName = ResourceName(imgName, sFolder);
+            // The resource name is prefixed with the name of the assembly that is searched.
+            string sResName = ResourceName(asm.GetName().Name, imgName, sFolder);
             System.IO.Stream stream = asm.GetManifestResourceStream(sResName);
             if (stream == null)
                 return null;
@@ -207,14 +205,13 @@ namespace ZenraTra.Config
         }
         public static System.IO.Stream GetResourceStream(Assembly asm, string sRes)
         {
-            // The name is prefixed with the entry application's name, not asm's name, and no
-            // folder part is added.
-            string sResName = ResourceName(sRes);
+            // The name is prefixed with asm's name, and no folder part is added.
+            string sResName = ResourceName(asm.GetName().Name, sRes, null);
             return asm.GetManifestResourceStream(sResName);
         }
         public static System.IO.Stream GetResourceStream(Type typeBase, string sRes)
         {
-            string sResName = ResourceName(sRes);
+            string sResName = ResourceName(typeBase.Assembly.GetName().Name, sRes, null);
             return typeBase.Assembly.GetManifestResourceStream(sResName);
         }
         public static string GetResourceString(Assembly asm, string sResName)
@@ -450,6 +447,9 @@ namespace ZenraTra.Config
                 // This is called after the timestamp line and sets the timestamp again, so the
                 // value actually saved comes from here.
                 SetCreationInfo();
+                // This must come before the hooks and the serializer run, so that they and
+                // property getters can check IsSerializationActiveOnThisThread.
+                enterSerialization();
                 OnBeforeSaving();
                 // create the xml serializer
                 if (string.IsNullOrEmpty(sPath))
@@ -470,9 +470,6 @@ namespace ZenraTra.Config
                 {
                     wrt = new StreamWriter(fs);
                 }
-                // This must come before the serializer runs, so that property getters can check
-                // IsSerializationActiveOnThisThread.
-                enterSerialization();
                  XmlSerializer xSer = new XmlSerializer(GetType());
                 xSer.Serialize(wrt, this);
                 // This is set before encryption and the after-save hook, so it can point at a file

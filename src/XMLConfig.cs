@@ -123,7 +123,7 @@ namespace ZenraTra.Config
             if (string.Compare(this.ApplicationName, sAppName) != 0)
             {
                 //Serious error. Likely a mistake has occured
-                Trace.WriteLine(string.Format("XMLConfig: document from application {0} loaded into application {1}", sAppName, this.ApplicationName));
+                Trace.WriteLine(string.Format("XMLConfig: document from application {0} loaded into application {1}", this.ApplicationName, sAppName));
                 throw new ApplicationException("XMLConfig: loaded document is not from this application ");
             }
             // Only the short type name is checked, so same-named types in different namespaces
@@ -139,7 +139,7 @@ namespace ZenraTra.Config
             if (!IsCompatibleVersion())
             {
                 //Serious error. Likely a mistake has occured
-                Trace.WriteLine(string.Format("XMLConfig: document from version {0} loaded into application version {1}", UtilitySerializer.DefaultVersion, VersionInformation));
+                Trace.WriteLine(string.Format("XMLConfig: document from version {0} loaded into application version {1}", VersionInformation, UtilitySerializer.DefaultVersion));
                 throw new ApplicationException(
                     string.Format("XMLConfig: document version incompatibilty: file is {0}, application is {1}."
                     , VersionInformation, UtilitySerializer.DefaultVersion));
