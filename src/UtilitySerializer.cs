@@ -52,10 +52,9 @@ namespace ZenraTra.Config
         {
             get
             {
-                // This returns null when the entry point is unmanaged, for example when the host
-                // is a test runner or COM. The static constructor then throws and the type becomes
-                // unusable.
-                return Assembly.GetEntryAssembly();
+                // The entry assembly is null when the entry point is unmanaged, for example when
+                // the host is a test runner or COM. This library's own assembly stands in then.
+                return Assembly.GetEntryAssembly() ?? typeof(UtilitySerializer).Assembly;
             }
         }
         /// <summary>
@@ -458,34 +457,26 @@ namespace ZenraTra.Config
                 fs = OutputFileStream(sPath);
                 if (fs == null)
                     throw new ApplicationException("SerializedDocument: Unable to open output XML document file.");
-                // write the xml document
-                if (bPass)
-                {
-                    ms = new MemoryStream();
-                    // When encrypting, the XML is written to memory first, so the file receives
-                    // only the encrypted bytes.
-                    wrt = new StreamWriter(ms);
-                }
-                else
-                {
-                    wrt = new StreamWriter(fs);
-                }
+                // write the xml document to memory first, so the file receives bytes only once
+                // the whole document has been serialized, and encrypted when there is a password
+                ms = new MemoryStream();
+                wrt = new StreamWriter(ms);
                  XmlSerializer xSer = new XmlSerializer(GetType());
                 xSer.Serialize(wrt, this);
                 // This is set before encryption and the after-save hook, so it can point at a file
                 // whose write later failed.
                 LoadedDocumentPath = sPath;
+                byte[] bytes = ms.ToArray();
                 // if we are processing encrypted to fie, encode it IAW full
                 // target file specification
                 if (bPass)
-                {
-                    // StreamWriter buffers its output and is never flushed here. Bytes still in
-                    // that buffer may be missing from ms.ToArray().
-                    byte[] bytes = ms.ToArray();
-                    byte[] bytesEncrypt = Encryption.RijndaelStream.EncryptOnce(bytes, sPassword, false);
-                    fs.Write(bytesEncrypt, 0, bytesEncrypt.Length);
-                    ms.Dispose();
-                }
+                    bytes = Encryption.RijndaelStream.EncryptOnce(bytes, sPassword, false);
+                fs.Write(bytes, 0, bytes.Length);
+                // This cuts off the leftover bytes of a longer earlier file, because OpenOrCreate
+                // keeps the old content. A save that failed before this point leaves that file as
+                // it was.
+                fs.SetLength(fs.Position);
+                ms.Dispose();
                 OnAfterSaving();
             }
             catch(Exception ee) 
@@ -496,9 +487,6 @@ namespace ZenraTra.Config
             {
                 if (fs != null)
                 {
-                    // This cuts off the leftover bytes of a longer earlier file, because
-                    // OpenOrCreate keeps the old content.
-                    fs.SetLength(fs.Position);
                     fs.Close();
                     fs.Dispose();
                 }
@@ -557,7 +545,7 @@ namespace ZenraTra.Config
                 if (bPass)
                 {
                     // get the enitre infile into buffe4r
-                    FileStream fstream = new FileStream(sPath, FileMode.Open);
+                    FileStream fstream = new FileStream(sPath, FileMode.Open, FileAccess.Read);
                     // The file is read in one buffer, so files of 2 GB or more cannot be loaded
                     // this way.
                     byte[] bufIn = new byte[fstream.Length];
@@ -655,7 +643,7 @@ namespace ZenraTra.Config
                 if (bPass)
                 {
                     // get the enitre infile into buffe4r
-                    FileStream fstream = new FileStream(sPath, FileMode.Open);
+                    FileStream fstream = new FileStream(sPath, FileMode.Open, FileAccess.Read);
                     byte[] bufIn = new byte[fstream.Length];
                     int cnt = fstream.Read(bufIn, 0, (int)fstream.Length);
                     fstream.Close();
@@ -723,17 +711,18 @@ namespace ZenraTra.Config
                 if (bPass)
                 {
 
+                    // This payload is UTF-16 compressed XML, so only LoadCompressed with the same
+                    // password can read it. It is made before the file is opened, so a failure
+                    // leaves no file stream open.
+                    byte[] bytes = ICSharpCode.SharpZipLib.Zip.Compression.Streams.ZStreamer<TXML>.SaveBinaryCompresssed(tx, Encoding.Unicode);
+                    byte[] bytesEncrypt = Encryption.RijndaelStream.EncryptOnce(bytes, sPassword, false);
                     // OpenOrCreate keeps old content, so the SetLength below is needed to drop any
-                    // leftover tail. This file stream is closed only on success.
+                    // leftover tail.
                     FileStream fs = new FileStream(sPath,System.IO.FileMode.OpenOrCreate, FileAccess.Write);
                     if (fs == null)  
                     {
                         throw new ApplicationException("UtilitySerializer: unable to create encrypted and compressed output file");
                     }
-                    // This payload is UTF-16 compressed XML, so only LoadCompressed with the same
-                    // password can read it.
-                    byte[] bytes = ICSharpCode.SharpZipLib.Zip.Compression.Streams.ZStreamer<TXML>.SaveBinaryCompresssed(tx, Encoding.Unicode);
-                    byte[] bytesEncrypt = Encryption.RijndaelStream.EncryptOnce(bytes, sPassword, false);
                     fs.Write(bytesEncrypt, 0, bytesEncrypt.Length);
                     fs.SetLength(fs.Position);
                     fs.Flush();

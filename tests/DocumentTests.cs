@@ -62,6 +62,18 @@ namespace ZenraTra.Config.Tests
         }
 
         [Fact]
+        public void AFailedSaveLeavesTheEarlierFileAsItWas()
+        {
+            string sPath = NewPath(".xml");
+            Assert.True(new Doc { Text = "first" }.Save(sPath, null, out string sMsg), sMsg);
+            // a lone surrogate makes the serializer throw part way through the document
+            Assert.False(new Doc { Text = "\uD800" }.Save(sPath, null, out sMsg));
+
+            Assert.True(UtilitySerializer.Load(sPath, null, out Doc loaded, out sMsg), sMsg);
+            Assert.Equal("first", loaded.Text);
+        }
+
+        [Fact]
         public void LoadingAMissingFileFailsWithAMessage()
         {
             Assert.False(UtilitySerializer.Load(NewPath(".xml"), null, out Doc loaded, out string sMsg));
