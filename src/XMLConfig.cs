@@ -98,8 +98,8 @@ namespace ZenraTra.Config
                 return false;
             if (string.IsNullOrEmpty(VersionInformation))
                 return false;
-            string[] vFile = UtilitySerializer.DefaultVersion.Split(new char[] { '.' });
-            string[] vApp = VersionInformation.Split(new char[] { '.' });
+            string[] vApp = UtilitySerializer.DefaultVersion.Split(new char[] { '.' });
+            string[] vFile = VersionInformation.Split(new char[] { '.' });
             if ((vFile.Length != 4) || (vApp.Length != 4))
                 return false;
             // Parts are compared as text, so "01" and "1" differ.
