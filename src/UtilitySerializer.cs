@@ -39,8 +39,7 @@ namespace ZenraTra.Config
             // OpenOrCreate does not truncate the file. Save therefore trims the file with
             // SetLength after writing, or a shorter document would keep the tail bytes of the old
             // file.
-            System.IO.FileStream fs = new System.IO.FileStream(sFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
-            return fs;
+            return new System.IO.FileStream(sFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
         }
         //
         //-------------- statics that control default behaviour
@@ -109,11 +108,10 @@ namespace ZenraTra.Config
             // use My Documents path and append product folder
             //
             string sPersonalFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            string sAppInContext = DefaultApplicationName.ToString();
             // For example, if the folder is C:\Users\x\Documents and the assembly is App, the
             // result is C:\Users\x\Documents\App. The folder is only created later, by
             // FolderPathDefault.
-            DefaultPath = Path.Combine(sPersonalFolder, sAppInContext);
+            DefaultPath = Path.Combine(sPersonalFolder, DefaultApplicationName);
 
             DefaultDocumentExtension = ".xml";
             DefaultDocumentExtensionCompressed = ".zxml";
@@ -579,10 +577,9 @@ namespace ZenraTra.Config
                 // This is entered after the serializer is built, so only deserialization and the
                 // verify and load hooks run with the flag set.
                 enterSerialization();
-                object o = xSer.Deserialize(xr);
                 // This throws InvalidCastException if the file's root element deserializes to a
                 // different type.
-                txout = (TXML)o;
+                txout = (TXML)xSer.Deserialize(xr);
                 txout.LoadedDocumentPath = sPath;
                 // This runs after deserialization, so the comparisons use the stamped values read
                 // from the file.
