@@ -715,7 +715,7 @@ namespace ZenraTra.Config
                     byte[] bytesEncrypt = Encryption.RijndaelStream.EncryptOnce(bytes, sPassword, false);
                     // OpenOrCreate keeps old content, so the SetLength below is needed to drop any
                     // leftover tail.
-                    FileStream fs = new FileStream(sPath,System.IO.FileMode.OpenOrCreate, FileAccess.Write);
+                    using FileStream fs = new FileStream(sPath,System.IO.FileMode.OpenOrCreate, FileAccess.Write);
                     if (fs == null)  
                     {
                         throw new ApplicationException("UtilitySerializer: unable to create encrypted and compressed output file");
